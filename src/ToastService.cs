@@ -40,6 +40,13 @@ public class ToastService : IDisposable
     private void BackgroundThreadProc()
     {
         _dispatcher = Dispatcher.CurrentDispatcher;
+        // An exception from a toast handler or callback is reported and marked handled, so the
+        // message loop keeps running and later Show calls still find a live dispatcher.
+        _dispatcher.UnhandledException += (s, e) =>
+        {
+            System.Diagnostics.Trace.TraceError(e.Exception.ToString());
+            e.Handled = true;
+        };
         // OnExplicitShutdown keeps Run alive after the last toast closes, so later Show calls
         // still find a live dispatcher.
         _app = new Application

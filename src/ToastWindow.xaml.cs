@@ -188,6 +188,8 @@ namespace EZContactBook.Toast.Wpf
         {
             // Marked handled so the click goes no further once the window closes.
             e.Handled = true;
+            // Stopped here too, as a click while hovered leaves the tick skipping forever.
+            _timer?.Stop();
             _onClick?.Invoke();
             Close();
         }

@@ -1,4 +1,3 @@
-using EZContactBook.Toast.Wpf;
 using System;
 using System.Collections.Generic;
 using System.Threading;
@@ -74,7 +73,7 @@ public class ToastService : IDisposable
     {
         if (_disposed) return;
 
-        // ⚡ Wait until Dispatcher is ready
+        // Wait until Dispatcher is ready
         _ready.Wait();
 
         // Invoke blocks the caller until the window has been created and shown on the UI thread.

@@ -40,9 +40,7 @@ namespace EZContactBook.Toast.Wpf
             // the fallback.
             try
             {
-                var convertor = new BrushConverter();
-                var brush = (Brush)convertor.ConvertFromString(color);
-                ToastBorder.Background = brush;
+                ToastBorder.Background = (Brush)new BrushConverter().ConvertFromString(color);
             }
             catch
             {
@@ -55,10 +53,10 @@ namespace EZContactBook.Toast.Wpf
                 var slideInStoryboard = (Storyboard)Resources["ToastShowAnimation"];
                 // Child index 1 is the X animation of the TranslateTransform; index 0 is opacity.
                 // Reordering the XAML storyboard breaks this cast.
-                var slideInAnimation = (DoubleAnimation)((TimelineGroup)slideInStoryboard).Children[1];
+                var slideInAnimation = (DoubleAnimation)slideInStoryboard.Children[1];
 
                 var slideOutStoryboard = (Storyboard)Resources["ToastHideAnimation"];
-                var slideOutAnimation = (DoubleAnimation)((TimelineGroup)slideOutStoryboard).Children[1];
+                var slideOutAnimation = (DoubleAnimation)slideOutStoryboard.Children[1];
 
                 // Any location containing "right" slides in from +300 px; every other location,
                 // including unknown ones, slides in from -300 px.
@@ -119,7 +117,7 @@ namespace EZContactBook.Toast.Wpf
                 if (_remainingSeconds <= 0)
                 {
                     var slideOutStoryboard = (Storyboard)Resources["ToastHideAnimation"];
-                    var slideOutAnimation = (DoubleAnimation)((TimelineGroup)slideOutStoryboard).Children[1];
+                    var slideOutAnimation = (DoubleAnimation)slideOutStoryboard.Children[1];
 
                     if (_screenLocation.ToLower().Contains("right"))
                     {
